@@ -53,7 +53,7 @@ namespace PythonPlugin
             else
             {
                 Config config = JsonMapper.ToObject<Config>(plugin.PluginTag);
-                string pyfile = AppDomain.CurrentDomain.BaseDirectory + @"Plugins\" + config.FileName + ".py";
+                string pyfile = AppDomain.CurrentDomain.BaseDirectory + "Plugins" + Path.DirectorySeparatorChar + config.FileName + ".py";
                 if (!File.Exists(pyfile))
                     return "找不到插件:" + pyfile;
                 else if (config.VarList.Count <= 0)
@@ -92,7 +92,7 @@ namespace PythonPlugin
                     setVarInfo.Add(v);
                 }
             }
-            DoPyPlugin(varInfo, setVarInfo, AppDomain.CurrentDomain.BaseDirectory + @"Plugins\" + config.FileName + ".py");
+            DoPyPlugin(varInfo, setVarInfo, AppDomain.CurrentDomain.BaseDirectory + "Plugins" + Path.DirectorySeparatorChar + config.FileName + ".py");
 
             return "Python插件:" + config.FileName + "执行成功！";
         }
@@ -112,6 +112,7 @@ namespace PythonPlugin
                         break;
                     case VariableType.List:
                         v[var.VariableName] = new JsonData();
+                        v[var.VariableName].SetJsonType(JsonType.Array);
                         foreach (string item in var.VariableList)
                             v[var.VariableName].Add(item);
                         break;

@@ -72,9 +72,9 @@ namespace PythonPlugin
 
         private void LoadPythonFilesList()
         {
-            string[] pyFiles = System.IO.Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + @"Plugins\", "*.py");
+            string[] pyFiles = System.IO.Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + "Plugins" + Path.DirectorySeparatorChar, "*.py");
             cbPluginName.Items.Clear();
-            foreach (string file in System.IO.Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + @"Plugins\", "*.py"))
+            foreach (string file in System.IO.Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + "Plugins" + Path.DirectorySeparatorChar, "*.py"))
             {
                 this.cbPluginName.Items.Add(Path.GetFileNameWithoutExtension(file));
             }
