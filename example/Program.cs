@@ -39,7 +39,6 @@ namespace Example
                 UserControl ui = plugin.CreateUI(action);
                 Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Top = ui.Height };
                 form.Text = plugin.PluginName;
-                form.AcceptButton = ok;
                 form.ClientSize = new System.Drawing.Size(ui.Width, ui.Height + ok.Height);
                 form.Controls.Add(ui);
                 form.Controls.Add(ok);

@@ -35,8 +35,7 @@ namespace PythonPlugin.Tests
             {
                 ComboBox scripts = Field<ComboBox>(ui, "cbPluginName");
                 ListBox vars = Field<ListBox>(ui, "lbVarList");
-                Assert.Equal(new[] { "one", "two" }, new[] { scripts.Items[0], scripts.Items[1] }.OrderBy(u => u));
-                Assert.Equal(2, scripts.Items.Count);
+                Assert.Equal(new object[] { "one", "two" }, scripts.Items.Cast<object>().OrderBy(u => u));
                 Assert.Equal(0, scripts.SelectedIndex);
                 Assert.Equal(Python.PythonExePath, Field<Label>(ui, "lbPythonPathTips").Text);
 
