@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Web;
 using System.Windows.Forms;
 
@@ -80,7 +79,6 @@ namespace PythonPlugin
 
             Config config = JsonMapper.ToObject<Config>(plugin.PluginTag);
 
-            StringBuilder sb = new StringBuilder();
             List<VariableInfo> setVarInfo = new List<VariableInfo>();
             VariableInfo v;
             // Names with no matching variable are skipped; the rest keep VarList order.
