@@ -74,7 +74,7 @@ namespace PythonPlugin
         {
             string[] pyFiles = System.IO.Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + "Plugins" + Path.DirectorySeparatorChar, "*.py");
             cbPluginName.Items.Clear();
-            foreach (string file in System.IO.Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + "Plugins" + Path.DirectorySeparatorChar, "*.py"))
+            foreach (string file in pyFiles)
             {
                 this.cbPluginName.Items.Add(Path.GetFileNameWithoutExtension(file));
             }
