@@ -222,7 +222,7 @@ namespace PythonPlugin
             string[] splitPathStr = path.Split(';');
             // Only PATH entries containing "python" in any case are probed; the first with
             // python.exe wins.
-            List<string> pathList = splitPathStr.ToList().Where(u => u.ToLower().Contains("python")).ToList();
+            List<string> pathList = splitPathStr.Where(u => u.ToLower().Contains("python")).ToList();
             foreach (string p in pathList)
             {
                 string f = Path.Combine(p, "python.exe");
