@@ -97,22 +97,22 @@ namespace PythonPlugin
         private static void DoPyPlugin(List<VariableInfo> varInfo, List<VariableInfo> setVarInfo, string pyfile)
         {
             JsonData v = new JsonData();
-            foreach (VariableInfo var in setVarInfo)
+            foreach (VariableInfo variable in setVarInfo)
             {
                 // Variables of other types are not sent.
-                switch (var.VariableType)
+                switch (variable.VariableType)
                 {
                     case VariableType.String:
-                        v[var.VariableName] = var.VariableStr;
+                        v[variable.VariableName] = variable.VariableStr;
                         break;
                     case VariableType.Int:
-                        v[var.VariableName] = var.VariableInt;
+                        v[variable.VariableName] = variable.VariableInt;
                         break;
                     case VariableType.List:
-                        v[var.VariableName] = new JsonData();
-                        v[var.VariableName].SetJsonType(JsonType.Array);
-                        foreach (string item in var.VariableList)
-                            v[var.VariableName].Add(item);
+                        v[variable.VariableName] = new JsonData();
+                        v[variable.VariableName].SetJsonType(JsonType.Array);
+                        foreach (string item in variable.VariableList)
+                            v[variable.VariableName].Add(item);
                         break;
                 }
             }
@@ -157,35 +157,35 @@ namespace PythonPlugin
                 // The whole of stdout must be one JSON object; any extra printed text makes
                 // parsing fail.
                 JsonData result = JsonMapper.ToObject(outstr);
-                foreach (VariableInfo var in varInfo)
+                foreach (VariableInfo variable in varInfo)
                 {
                     // Every writable variable named in the output is updated, not only the ones
                     // sent to the script.
-                    if (var.ReadOnly || !result.Keys.Contains(var.VariableName))
+                    if (variable.ReadOnly || !result.Keys.Contains(variable.VariableName))
                         continue;
 
                     // A JSON null leaves the variable unchanged.
-                    JsonData jv = result[var.VariableName];
+                    JsonData jv = result[variable.VariableName];
                     if (jv != null)
                     {
-                        switch (var.VariableType)
+                        switch (variable.VariableType)
                         {
                             case VariableType.String:
                                 if (jv.IsString)
-                                    var.VariableStr = jv.ToString();
+                                    variable.VariableStr = jv.ToString();
                                 else
                                 {
-                                    throw new Exception(string.Format("文本变量{0}被Py处理成非文本类型", var.VariableName));
+                                    throw new Exception(string.Format("文本变量{0}被Py处理成非文本类型", variable.VariableName));
                                 }
                                 break;
                             case VariableType.Int:
                                 // LitJson reads fractions as double and values beyond int range as
                                 // long, so 3.5 or 3000000000 fails this check.
                                 if (jv.IsInt)
-                                    var.VariableInt = int.Parse(jv.ToString());
+                                    variable.VariableInt = int.Parse(jv.ToString());
                                 else
                                 {
-                                    throw new Exception(string.Format("计数器变量{0}被Py处理成非数字类型", var.VariableName));
+                                    throw new Exception(string.Format("计数器变量{0}被Py处理成非数字类型", variable.VariableName));
                                 }
                                 break;
                             case VariableType.List:
@@ -196,7 +196,7 @@ namespace PythonPlugin
                                     foreach (JsonData item in jv)
                                         v1.Add(item.ToString());
                                 }
-                                var.VariableList = v1;
+                                variable.VariableList = v1;
                                 break;
                         }
                     }
