@@ -189,14 +189,14 @@ namespace PythonPlugin
                                 }
                                 break;
                             case VariableType.List:
-                                List<string> v1 = new List<string>();
+                                List<string> list = new List<string>();
                                 // A non-array value leaves the list empty.
                                 if (jv.IsArray)
                                 {
                                     foreach (JsonData item in jv)
-                                        v1.Add(item.ToString());
+                                        list.Add(item.ToString());
                                 }
-                                variable.VariableList = v1;
+                                variable.VariableList = list;
                                 break;
                         }
                     }
